@@ -1,5 +1,4 @@
 using Wizdom365.BLL.Managers;
-using Wizdom365.ReachIntegration.PluginEngine;
 using NoticeboardReachSyncEngine.Managers.Interfaces;
 using NoticeboardReachSyncEngine.Model.NoticeboardModel;
 using System;

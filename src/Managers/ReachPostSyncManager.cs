@@ -1,5 +1,4 @@
 using Wizdom365.BLL.Managers;
-using Wizdom365.ReachIntegration.PluginEngine;
 using NoticeboardReachSyncEngine.Managers.Interfaces;
 using NoticeboardReachSyncEngine.Utility.Interfaces;
 using NoticeboardReachSyncEngine.Model.NoticeboardModel;
@@ -13,6 +12,7 @@ using System.Threading.Tasks;
 
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
+using Channel = NoticeboardReachSyncEngine.Model.ReachModel.Channel;
 
 namespace NoticeboardReachSyncEngine.Managers
 {
