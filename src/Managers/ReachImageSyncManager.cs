@@ -33,7 +33,7 @@ namespace NoticeboardReachSyncEngine.Managers
                 return;
             }
             
-            var targetUrl = _configurationManager.ApiUri + Constants.NewsEditorEndpoint + "/" + postToReceiveImage.Id + "/images/" + postToReceiveImage.BannerInfo.ImageId + "/original";
+            var targetUrl = _configurationManager.ApiUri + Constants.NewsEditorEndpoint + postToReceiveImage.Id + "/images/" + postToReceiveImage.BannerInfo.ImageId + "/original";
             try
             {
                 var image = await _reachAuthenticatedHttpClient.DownloadData(imageUrl);

@@ -299,13 +299,13 @@ namespace NoticeboardReachSyncEngine.Managers
                 Dictionary<string, string> idDict = null;
                 if (isUpdate)
                 {
-                    idDict = _externalIdManager.ReadExternalIdsString(post.ExternalId);
+                    idDict = _externalIdManager.ReadExternalIdsString(post.ExternalId) ?? new Dictionary<string, string>();
                 }
                 foreach (var reachPost in newsPosts)
                 {
-                    // An update with no stored ids falls through to the PUT branch with
-                    // reachPost.Id unset, after a warning.
-                    if (isUpdate == true && !string.IsNullOrEmpty(post.ExternalId))
+                    // An update with no stored ids (never synced) creates every group's post, as
+                    // for a group new to the mapping.
+                    if (isUpdate == true)
                     {
                         if (idDict != null)
                         {
@@ -324,10 +324,6 @@ namespace NoticeboardReachSyncEngine.Managers
                                 continue;
                             }
                         }
-                    }
-                    else if (isUpdate == true)
-                    {
-                        _logger.Warn($"No external Id to target for reach update");
                     }
 
                     var content = new StringContent(JsonConvert.SerializeObject(reachPost));
