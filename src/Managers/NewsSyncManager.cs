@@ -122,10 +122,10 @@ namespace NoticeboardReachSyncEngine.Managers
                     return false;
                 }
 
-                // The delete targets come only from the id string stored on the notice. An empty
-                // result means nothing was ever synced, which is reported as false.
+                // The delete targets come only from the id string stored on the notice. A null or
+                // empty result means nothing was ever synced, which is reported as false.
                 var ids = _externalIdManager.ReadExternalIdsString(post.ExternalId);
-                if (!ids.Any())
+                if (ids == null || !ids.Any())
                 {
                     _logger.Info($"ReachIntegration no externalIds to delete");
                     return false;

@@ -54,6 +54,7 @@ namespace NoticeboardReachSyncEngine.Managers
                     var url = _configurationManager.ApiUri + Constants.SubscriptionsEndpoint;
                     var token = _configurationManager.ReadReachApiKey();
                     HttpResponseMessage response = await _reachClient.Get(url);
+                    response.EnsureSuccessStatusCode();
                     var subscriptionDefinition = new { defaultLanguage = "" };
                     var mapping = JsonConvert.DeserializeAnonymousType(await response.Content.ReadAsStringAsync(), subscriptionDefinition);
                     return mapping.defaultLanguage;

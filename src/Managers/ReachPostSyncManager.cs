@@ -155,7 +155,8 @@ namespace NoticeboardReachSyncEngine.Managers
 
         /// <summary>
         /// Builds one ReachNews per group, each carrying the channels of that group. Returns null
-        /// rather than an empty list when no group maps.
+        /// rather than an empty list when no group maps. A failure is thrown, so that an update
+        /// does not take it for "no group maps" and delete the notice's posts.
         /// </summary>
         private async Task<List<ReachNews>> ConvertNoticboardToReachNewsPosts(NoticeboardNews noticeboardPost)
         {
@@ -176,9 +177,8 @@ namespace NoticeboardReachSyncEngine.Managers
                     banner = _imageSyncManager.GenerateBannerInfoForReachPost();
                 }
                 var output = new List<ReachNews>();
-                // channelMappings may be null. Any() then throws, and the catch returns null, the
-                // same outcome as "no mappings".
-                if (channelMappings.Any())
+                // channelMappings is null when no group maps, which gives the null result below.
+                if (channelMappings != null)
                 {
                     foreach (var groupMapping in channelMappings)
                     {
@@ -205,13 +205,14 @@ namespace NoticeboardReachSyncEngine.Managers
             catch (Exception ex)
             {
                 _logger.Error(ex.Message, ex);
-                return null;
+                throw;
             }
         }
 
         /// <summary>
         /// Groups the Reach channels mapped from the notice's channels by Reach group id, dropping
-        /// duplicates within a group. Mappings to channels not found in Reach are skipped.
+        /// duplicates within a group. Mappings to channels not found in Reach are skipped. Null
+        /// means no group maps; a failure, such as an unreadable channel list, is thrown.
         /// </summary>
         private async Task<Dictionary<Guid, List<Channel>>> SetMappedReachNewsTarget(IEnumerable<int> channels, string externalIds)
         {
@@ -265,7 +266,7 @@ namespace NoticeboardReachSyncEngine.Managers
             catch (Exception ex)
             {
                 _logger.Error(ex.Message, ex);
-                return null;
+                throw;
             }
         }
 
@@ -288,8 +289,9 @@ namespace NoticeboardReachSyncEngine.Managers
                     else
                     {
                         // An update whose notice no longer maps to any group deletes all of its
-                        // Reach posts.
+                        // Reach posts and clears their stored ids, so a later update creates anew.
                         await DeleteExcessExternalIds(post.ExternalId);
+                        await _externalIdManager.CreateExternalIdsString(new List<ReachNews>(), post);
                         _logger.Info($"All posts were unlinked from noticeboard post {post.Id}, and subsequently deleted");
                     }
                     return null;
@@ -331,7 +333,7 @@ namespace NoticeboardReachSyncEngine.Managers
 
                     // Updates go to the editor endpoint addressed by post id; creates go to the
                     // plain news endpoint.
-                    var url = isUpdate ? _configurationManager.ApiUri + Constants.NewsEditorEndpoint + reachPost.Id + "?createLease = true" : _configurationManager.ApiUri + Constants.NewsEndpoint;
+                    var url = isUpdate ? _configurationManager.ApiUri + Constants.NewsEditorEndpoint + reachPost.Id + "?createLease=true" : _configurationManager.ApiUri + Constants.NewsEndpoint;
                     // A failed call adds null to the output list, so callers may see null entries.
                     outputPosts.Add(await AddOrUpdateNews(isUpdate, url, content));
                 }
@@ -354,8 +356,8 @@ namespace NoticeboardReachSyncEngine.Managers
         }
 
         /// <summary>
-        /// Sends the content with PUT or POST and reads back the post Reach returns. The body is
-        /// parsed whatever the status code, and any failure yields null.
+        /// Sends the content with PUT or POST and reads back the post Reach returns. An error
+        /// status, like any other failure, yields null.
         /// </summary>
         private async Task<ReachNews> AddOrUpdateNews(bool isUpdate, string uri, HttpContent content)
         {
@@ -372,6 +374,7 @@ namespace NoticeboardReachSyncEngine.Managers
                 }
                 using (response)
                 {
+                    response.EnsureSuccessStatusCode();
                     var targetReachItem = JsonConvert.DeserializeObject<ReachNews>(await response.Content.ReadAsStringAsync());
                     return targetReachItem;
                 }

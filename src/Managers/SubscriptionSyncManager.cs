@@ -184,10 +184,11 @@ namespace NoticeboardReachSyncEngine.Managers
     {
       try
       {
-        // The upn goes straight into the path, so a user unknown to the app surfaces as a failed
-        // or empty deserialize.
+        // The upn goes straight into the path, so a user unknown to the app surfaces as an error
+        // status, which is thrown.
         using(var userInfo = await _reachClient.Get(_configurationManager.ApiUri + "/api/v1/users/" + wizdomUpn + "/info"))
         {
+          userInfo.EnsureSuccessStatusCode();
           var contents = await userInfo.Content.ReadAsStringAsync();
           var reachUser = Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo>(contents);
           return reachUser;

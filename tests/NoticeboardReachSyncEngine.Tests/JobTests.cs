@@ -146,6 +146,13 @@ namespace NoticeboardReachSyncEngine.Tests
             await _app.Engine.News.PostNoticeboardItemWithReach(await Notice(2, 1, 2));
             var before = StoredIds(2);
 
+            var channels = _app.State.Seed["channels"];
+            _app.State.Seed["channels"] = new JObject { ["error"] = "unavailable" };
+            Assert.Null(await _app.Engine.News.UpdateNoticeboardItemWithReach(await Notice(2, 1, 2)));
+            _app.State.Seed["channels"] = channels;
+            Assert.Equal(before, StoredIds(2));
+            Assert.All(before.Values, id => Assert.True(_app.State.Posts.ContainsKey(id)));
+
             var posts = await _app.Engine.News.UpdateNoticeboardItemWithReach(await Notice(2, 1, 3));
 
             Assert.Equal(2, posts.Count);
@@ -154,6 +161,19 @@ namespace NoticeboardReachSyncEngine.Tests
             Assert.Equal(before[G1], after[G1]);
             Assert.False(_app.State.Posts.ContainsKey(before[G2]));
             Assert.Equal(new[] { "Gamma" }, ChannelNames(after[G3]));
+        }
+
+        [Fact]
+        public async Task UpdateOutOfEveryMappingDeletesThePostsAndMovingBackCreatesThemAgain()
+        {
+            await _app.Engine.News.PostNoticeboardItemWithReach(await Notice(8, 1));
+            var before = StoredIds(8);
+
+            Assert.Null(await _app.Engine.News.UpdateNoticeboardItemWithReach(await Notice(8, 9)));
+            Assert.False(_app.State.Posts.ContainsKey(before[G1]));
+
+            Assert.Single(await _app.Engine.News.UpdateNoticeboardItemWithReach(await Notice(8, 1)));
+            Assert.True(_app.State.Posts.ContainsKey(StoredIds(8)[G1]));
         }
 
         [Fact]
