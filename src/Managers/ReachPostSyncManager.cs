@@ -158,7 +158,7 @@ namespace NoticeboardReachSyncEngine.Managers
         /// rather than an empty list when no group maps. A failure is thrown, so that an update
         /// does not take it for "no group maps" and delete the notice's posts.
         /// </summary>
-        private async Task<List<ReachNews>> ConvertNoticboardToReachNewsPosts(NoticeboardNews noticeboardPost)
+        private async Task<List<ReachNews>> ConvertNoticeboardToReachNewsPosts(NoticeboardNews noticeboardPost)
         {
             try
             {
@@ -278,7 +278,7 @@ namespace NoticeboardReachSyncEngine.Managers
         {
             try
             {
-                var newsPosts = await ConvertNoticboardToReachNewsPosts(post);
+                var newsPosts = await ConvertNoticeboardToReachNewsPosts(post);
                 var outputPosts = new List<ReachNews>();
                 if (newsPosts == null)
                 {
