@@ -146,7 +146,7 @@ namespace NoticeboardReachSyncEngine.Managers
         // This GET is not impersonated, so the channel list comes from the client's own identity
         // rather than the user's.
         using(var allChannels = await _reachClient.Get(_configurationManager.ApiUri +
-                                                       "/api/v1/subscriptions/current/channels"))
+                                                       Constants.ChannelsEndpoint))
         {
           var allChannelsList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ChannelSubscription>>(await allChannels.Content.ReadAsStringAsync());
           channelsToSync = new List<ChannelSubscription>();
