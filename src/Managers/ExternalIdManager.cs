@@ -50,8 +50,7 @@ namespace NoticeboardReachSyncEngine.Managers
         {
             if (!string.IsNullOrEmpty(externalId))
             {
-                var deserializedObject = JsonConvert.DeserializeObject<Dictionary<string, string>>(externalId);
-                return deserializedObject;
+                return JsonConvert.DeserializeObject<Dictionary<string, string>>(externalId);
             }
             _logger.Warn("No external Id to target for reach");
             return null;

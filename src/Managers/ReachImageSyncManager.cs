@@ -60,10 +60,9 @@ namespace NoticeboardReachSyncEngine.Managers
         /// </summary>
         public BannerInfo GenerateBannerInfoForReachPost()
         {
-            var messageImageId = Guid.NewGuid();
             return new BannerInfo
             {
-                ImageId = messageImageId.ToString(),
+                ImageId = Guid.NewGuid().ToString(),
                 Type = Constants.BannerInfoImageType
             };
         }

@@ -55,8 +55,7 @@ namespace NoticeboardReachSyncEngine.Managers
                     return null;
                 }
 
-                var ret = await SendNoticeboardPostToReach(post, false);
-                return ret;
+                return await SendNoticeboardPostToReach(post, false);
             }
             catch (Exception ex)
             {
@@ -81,8 +80,7 @@ namespace NoticeboardReachSyncEngine.Managers
                     return null;
                 }
 
-                var ret = await SendNoticeboardPostToReach(post, true);
-                return ret;
+                return await SendNoticeboardPostToReach(post, true);
             }
             catch (Exception ex)
             {
@@ -219,13 +217,13 @@ namespace NoticeboardReachSyncEngine.Managers
             try
             {
                 var reachChannels = await _configurationManager.ReadReachChannels();
-                if (!reachChannels.ToList().Any())
+                if (!reachChannels.Any())
                 {
                     return null;
                 }
 
                 var mappings = _configurationManager.ReadChannelMappings(channels).ToList();
-                if (!mappings.ToList().Any())
+                if (!mappings.Any())
                 {
                     return null;
                 }
@@ -375,8 +373,7 @@ namespace NoticeboardReachSyncEngine.Managers
                 using (response)
                 {
                     response.EnsureSuccessStatusCode();
-                    var targetReachItem = JsonConvert.DeserializeObject<ReachNews>(await response.Content.ReadAsStringAsync());
-                    return targetReachItem;
+                    return JsonConvert.DeserializeObject<ReachNews>(await response.Content.ReadAsStringAsync());
                 }
             }
             catch (Exception ex)

@@ -88,8 +88,7 @@ namespace NoticeboardReachSyncEngine.Managers
         }
         // Mapped channels the user no longer targets are absent from this list, which is how they
         // get removed.
-        var reachSubUpdateSuccess = await UpdateReachChannelSubscriptions(user.Id, currentNonSyncedSubscriptions);
-        return reachSubUpdateSuccess;
+        return await UpdateReachChannelSubscriptions(user.Id, currentNonSyncedSubscriptions);
       }
       catch(Exception e)
       {
@@ -190,8 +189,7 @@ namespace NoticeboardReachSyncEngine.Managers
         {
           userInfo.EnsureSuccessStatusCode();
           var contents = await userInfo.Content.ReadAsStringAsync();
-          var reachUser = Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo>(contents);
-          return reachUser;
+          return Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo>(contents);
         }
       }
       catch(Exception e)
@@ -214,8 +212,7 @@ namespace NoticeboardReachSyncEngine.Managers
         // Only the "channels" property of the user object is used; a response without it makes
         // channelString null and ToObject throws.
         var channelString = Newtonsoft.Json.Linq.JObject.Parse(contents)["channels"];
-        var reachChannels = channelString.ToObject<List<ChannelSubscription>>();
-        return reachChannels;
+        return channelString.ToObject<List<ChannelSubscription>>();
       }
       catch(Exception e)
       {
