@@ -398,7 +398,7 @@ namespace NoticeboardReachSyncEngine.Managers
         /// With mappings given, this deletes only posts whose group id is absent from them,
         /// compared as the Guid's string form. With null mappings it deletes every stored post.
         /// </summary>
-        private async Task DeleteExcessExternalIds(string externalIds, List<Mappings> allChannelMappings)
+        private async Task DeleteExcessExternalIds(string externalIds, List<Mappings> channelMappings)
         {
             if (string.IsNullOrEmpty(externalIds))
             {
@@ -408,12 +408,12 @@ namespace NoticeboardReachSyncEngine.Managers
             var idDict = _externalIdManager.ReadExternalIdsString(externalIds);
             var url = _configurationManager.ApiUri + Constants.NewsEditorEndpoint;
             var token = _configurationManager.ReadReachApiKey();
-            if (allChannelMappings != null)
+            if (channelMappings != null)
             {
                 foreach (var externalId in idDict)
                 {
                     //find idDict item in the list 
-                    if (allChannelMappings.FindIndex(c => c.ReachMapping.GroupId.ToString() == externalId.Key) < 0)
+                    if (channelMappings.FindIndex(c => c.ReachMapping.GroupId.ToString() == externalId.Key) < 0)
                     {
                         //delete
                         await DeleteReachItem(token, url, externalId.Value);

@@ -210,9 +210,9 @@ namespace NoticeboardReachSyncEngine.Managers
         var currentSubscriptions = await _reachClient.GetImpersonated(_configurationManager.ApiUri + "/api/v1/users/current", userId);
         var contents = await currentSubscriptions.Content.ReadAsStringAsync();
         // Only the "channels" property of the user object is used; a response without it makes
-        // channelString null and ToObject throws.
-        var channelString = Newtonsoft.Json.Linq.JObject.Parse(contents)["channels"];
-        return channelString.ToObject<List<ChannelSubscription>>();
+        // channelsToken null and ToObject throws.
+        var channelsToken = Newtonsoft.Json.Linq.JObject.Parse(contents)["channels"];
+        return channelsToken.ToObject<List<ChannelSubscription>>();
       }
       catch(Exception e)
       {
