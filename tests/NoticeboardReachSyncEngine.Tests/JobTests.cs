@@ -148,8 +148,9 @@ namespace NoticeboardReachSyncEngine.Tests
 
             var channels = _app.State.Seed["channels"];
             _app.State.Seed["channels"] = new JObject { ["error"] = "unavailable" };
-            Assert.Null(await _app.Engine.News.UpdateNoticeboardItemWithReach(await Notice(2, 1, 2)));
+            var failedUpdate = await _app.Engine.News.UpdateNoticeboardItemWithReach(await Notice(2, 1, 2));
             _app.State.Seed["channels"] = channels;
+            Assert.Null(failedUpdate);
             Assert.Equal(before, StoredIds(2));
             Assert.All(before.Values, id => Assert.True(_app.State.Posts.ContainsKey(id)));
 
